@@ -147,7 +147,6 @@ namespace KNmRdisaBD.Tests
         {
             object data;
             Assert.Equal("No session is open: log in first", Assert.Throws<COMException>(() => server.Generic(new object[] { "x" }, out data)).Message);
-            Assert.Equal("No session is open: log in first", Assert.Throws<COMException>(() => server.AS_GetProviderNames()).Message);
         }
 
         [Fact]

@@ -84,12 +84,10 @@ namespace KNmRdisaBD
             }
             catch (TimeoutException ex)
             {
+                // The server may already have applied the delta, so a timeout reconnects but does
+                // not send it again.
                 this.InicializaServer();
-                oo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (oo == null)
-                    return (object)DBNull.Value;
-                else
-                    return (object)oo;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -589,14 +587,10 @@ namespace KNmRdisaBD
             catch (TimeoutException ex)
             {
                 // Unlike the provider calls with a single retry, a timeout also triggers a
-                // reconnect here.
+                // reconnect here, but the statement is not resent: the server may already have
+                // run it.
                 this.InicializaServer();
-                object[] pData = (object[])pDataIN;
-                object[] dataOut;
-
-                int res = com.EjecutarSQL(pData, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return res;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

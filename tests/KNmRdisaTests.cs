@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using KNmRdisaBD;
 using Xunit;
 
@@ -159,7 +161,8 @@ namespace KNmRdisaBD.Tests
             Assert.Equal("", server.AS_DataRequest("Providers", DBNull.Value));
         }
 
-        // Under Mono the first call after the host restarts fails with a TimeoutException.
+        // Under Mono the first call after the host restarts fails with a TimeoutException, on
+        // which EjecutarSQL reconnects but does not resend the statement.
         [Fact]
         public void ReconnectingMembersLogInAgainAfterADroppedLink()
         {
@@ -167,6 +170,7 @@ namespace KNmRdisaBD.Tests
             RestartHost();
             object data;
             string error;
+            Assert.Equal("System.TimeoutException  " + Inactivity, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error)).Message);
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT 2" }, out data, out error));
             Assert.Equal(new object[] { "SELECT 2" }, (object[])data);
 
@@ -175,6 +179,30 @@ namespace KNmRdisaBD.Tests
             int recsOut;
             server.AS_GetRecords("Empty", -1, out recsOut, 0, null, ref parameters, ref ownerData);
             Assert.Equal(0, recsOut);
+        }
+
+        // Holding the stand-in's lock on its rows keeps the delta waiting on the server until the
+        // one-second reply timeout has passed; it is applied once the lock is released.
+        [Fact]
+        public void TimedOutApplyUpdatesIsNotSentAgain()
+        {
+            Login();
+            object providers = typeof(AppServer.AppServerService).GetField("Providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            IContextChannel channel = (IContextChannel)typeof(KNmRdisa).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            object ownerData = null, parameters = null;
+            int errorCount, recsOut;
+            Monitor.Enter(providers);
+            try
+            {
+                Assert.Equal("System.TimeoutException" + Inactivity, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Timed", Encoding.UTF8.GetBytes("a"), -1, out errorCount, ref ownerData)).Message);
+            }
+            finally
+            {
+                Monitor.Exit(providers);
+            }
+            server.AS_GetRecords("Timed", -1, out recsOut, 0, null, ref parameters, ref ownerData);
+            Assert.Equal(1, recsOut);
         }
 
         [Fact]

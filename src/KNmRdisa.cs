@@ -316,6 +316,9 @@ namespace KNmRdisaBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel being replaced may be faulted, so it is aborted rather than closed.
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             ServiceWrapper<IAppServerWcf> ol_1 = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
             IAppServerWcf channel = ol_1.Channel;

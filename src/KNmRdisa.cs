@@ -54,16 +54,16 @@ namespace KNmRdisaBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object oo;
+            object result;
             try
             {
-                oo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is turned into DBNull.Value so the COM caller receives a Null
                 // variant rather than an empty one.
-                if (oo == null)
+                if (result == null)
                     return (object)DBNull.Value;
                 else
-                    return (object)oo;
+                    return (object)result;
             }
             catch (FaultException ex)
             {
@@ -76,18 +76,18 @@ namespace KNmRdisaBD
                 // becoming a COM error. The retry happens only once, and anything the retry throws
                 // leaves the method unwrapped, because sibling catch blocks do not cover it.
                 this.InicializaServer();
-                oo = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (oo == null)
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                     return (object)DBNull.Value;
                 else
-                    return (object)oo;
+                    return (object)result;
             }
             catch (TimeoutException ex)
             {
                 // The server may already have applied the delta, so a timeout reconnects but does
                 // not send it again.
                 this.InicializaServer();
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -110,15 +110,15 @@ namespace KNmRdisaBD
                 Parameters = new object[1];
                 Parameters[0] = Params;
             }
-            object oo;
+            object result;
 
             try
             {
-                oo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 // The caller's Params is reset to "" after the call. The array the service hands
                 // back through Parameters is not copied out to the caller.
                 Params = "";
-                return (object)oo;
+                return (object)result;
             }
             catch (FaultException ex)
             {
@@ -127,16 +127,16 @@ namespace KNmRdisaBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                oo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
-                return (object)oo;
+                return (object)result;
             }
             catch (TimeoutException ex)
             {
                 this.InicializaServer();
-                oo = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
-                return (object)oo;
+                return (object)result;
             }
             catch (Exception ex)
             {
@@ -172,7 +172,7 @@ namespace KNmRdisaBD
             {
                 // A timeout here does not reconnect. The COM error text is the exception type name
                 // followed directly by the shared inactivity message, with no separator.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -196,7 +196,7 @@ namespace KNmRdisaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -220,7 +220,7 @@ namespace KNmRdisaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -244,7 +244,7 @@ namespace KNmRdisaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -269,7 +269,7 @@ namespace KNmRdisaBD
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -281,7 +281,7 @@ namespace KNmRdisaBD
         /// Shared inactivity text used in place of the WCF message when a call fails on
         /// communication or timeout without a retry.
         /// </summary>
-        private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private String InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #region Constructor     
         public KNmRdisa()
@@ -416,11 +416,11 @@ namespace KNmRdisaBD
             {
                 // Generic does not reconnect. A dropped connection surfaces as the type name plus
                 // the inactivity message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -442,11 +442,11 @@ namespace KNmRdisaBD
             {
                 // Here, and in the methods below without a retry, a double space separates the
                 // type name from the message.
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -466,11 +466,11 @@ namespace KNmRdisaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -484,10 +484,10 @@ namespace KNmRdisaBD
             {
                 // A non-array argument fails this cast and is reported through the general catch,
                 // with the type name prefixed.
-                object[] aa = (object[])pArrPrograma;
+                object[] arrPrograma = (object[])pArrPrograma;
                 object[] data_out;
 
-                com.BuscarPathProgramaArreglo(aa, pStParams, pStTipUsua, pStCodUsua, out data_out);
+                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out data_out);
                 pDataOUT = data_out;
             }
             catch (FaultException ex)
@@ -496,11 +496,11 @@ namespace KNmRdisaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -522,11 +522,11 @@ namespace KNmRdisaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -547,11 +547,11 @@ namespace KNmRdisaBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -593,7 +593,7 @@ namespace KNmRdisaBD
                 // reconnect here, but the statement is not resent: the server may already have
                 // run it.
                 this.InicializaServer();
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {

@@ -61,9 +61,9 @@ namespace KNmRdisaBD
                 // A null result is turned into DBNull.Value so the COM caller receives a Null
                 // variant rather than an empty one.
                 if (result == null)
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 else
-                    return (object)result;
+                    return result;
             }
             catch (FaultException ex)
             {
@@ -78,9 +78,9 @@ namespace KNmRdisaBD
                 this.InicializaServer();
                 result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
-                    return (object)DBNull.Value;
+                    return DBNull.Value;
                 else
-                    return (object)result;
+                    return result;
             }
             catch (TimeoutException ex)
             {
@@ -118,7 +118,7 @@ namespace KNmRdisaBD
                 // The caller's Params is reset to "" after the call. The array the service hands
                 // back through Parameters is not copied out to the caller.
                 Params = "";
-                return (object)result;
+                return result;
             }
             catch (FaultException ex)
             {
@@ -129,14 +129,14 @@ namespace KNmRdisaBD
                 this.InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
-                return (object)result;
+                return result;
             }
             catch (TimeoutException ex)
             {
                 this.InicializaServer();
                 result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Parameters, ref OwnerData);
                 Params = "";
-                return (object)result;
+                return result;
             }
             catch (Exception ex)
             {
@@ -157,7 +157,7 @@ namespace KNmRdisaBD
             }
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, Parameters);
+                return com.AS_DataRequest(ProviderName, Parameters);
             }
             catch (FaultException ex)
             {
@@ -166,7 +166,7 @@ namespace KNmRdisaBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                return (object)com.AS_DataRequest(ProviderName, Parameters);
+                return com.AS_DataRequest(ProviderName, Parameters);
             }
             catch (TimeoutException ex)
             {
@@ -183,7 +183,7 @@ namespace KNmRdisaBD
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -192,7 +192,7 @@ namespace KNmRdisaBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -207,7 +207,7 @@ namespace KNmRdisaBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -216,7 +216,7 @@ namespace KNmRdisaBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -231,7 +231,7 @@ namespace KNmRdisaBD
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -240,7 +240,7 @@ namespace KNmRdisaBD
             catch (CommunicationException ex)
             {
                 this.InicializaServer();
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -320,9 +320,7 @@ namespace KNmRdisaBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            ServiceWrapper<IAppServerWcf> ol_1 = new ServiceWrapper<IAppServerWcf>(valueA, valueB);
-            IAppServerWcf channel = ol_1.Channel;
-            com = channel;
+            com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
         }
         #endregion
 
@@ -513,8 +511,7 @@ namespace KNmRdisaBD
             try
             {
                 object[] pData = (object[])pDataIN;
-                int result = com.GenerarRMT(pData);
-                return result;
+                return com.GenerarRMT(pData);
             }
             catch (FaultException ex)
             {

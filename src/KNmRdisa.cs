@@ -9,7 +9,7 @@ namespace KNmRdisaBD
 {
     #region COM Register and Interface
     // COM CODE
-    // REGISTER THIS DLL: regasm /codebase ThisDLL.dll
+    // REGISTER THIS DLL: regasm /codebase KNmRdisaBD.dll
     [ComVisible(true)]
     [Guid("0E44AAFC-3DE2-45F2-91A8-7A7AB64CC3E5")]
     public interface IKNmRdisa

@@ -1,4 +1,4 @@
-// Stand-in for the application server: hosts AppServerService so that the library's jobs can run.
+// Stand-in for the application server: hosts AppServerService so that the library has a server to call.
 using System;
 using System.ServiceModel;
 using System.Threading;
